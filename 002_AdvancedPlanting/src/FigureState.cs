@@ -16,9 +16,9 @@ namespace AdvancedPlanting
         /// Every setter below sets Dirty on a real change so the layout is rebuilt; assigning these
         /// public fields directly does not.
         /// </summary>
-        public PathMode Mode = PathMode.BSpline;
+        public PathMode Mode = PathMode.Spline;
         public int Rows = 1;
-        public RowSide Side = RowSide.OnCurve;
+        public RowSide Side = RowSide.Both;
         public float Jitter;
         public float Thinning;
         public bool Fill;
@@ -32,7 +32,7 @@ namespace AdvancedPlanting
         /// <summary>
         /// Fill only takes effect for these closed modes; the layout request ANDs it with this.
         /// </summary>
-        public bool IsClosedPath => Mode == PathMode.ClosedPolygon || Mode == PathMode.ClosedBSpline;
+        public bool IsClosedPath => Mode.IsClosed();
         public void SetFill(bool fill)
         {
             if (fill == Fill) return;

@@ -82,7 +82,7 @@ namespace AdvancedPlanting
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginGuid);
             _ghosts?.DestroyRoots();
             _overlay?.Destroy();
             Window?.Destroy();
@@ -427,7 +427,7 @@ namespace AdvancedPlanting
             {
                 return last;
             }
-            if (State.Mode == PathMode.FreeShape && FlatDistance(State.ControlPoints[0], cursor) <= radius)
+            if (State.Mode == PathMode.Contour && FlatDistance(State.ControlPoints[0], cursor) <= radius)
             {
                 return 0;
             }
@@ -711,16 +711,16 @@ namespace AdvancedPlanting
             int placed = State.ControlPoints.Count;
             switch (State.Mode)
             {
-                case PathMode.Line:
+                case PathMode.Segment:
                     return Loc.T(placed == 0 ? "hint.line.start" : "hint.line.end");
                 case PathMode.Arc:
                     return Loc.T(placed == 0 ? "hint.arc.start" : placed == 1 ? "hint.arc.middle" : "hint.arc.end");
                 case PathMode.Circle:
                     return Loc.T(placed == 0 ? "hint.circle.center" : "hint.circle.edge");
-                case PathMode.BezierCurve:
+                case PathMode.Spline:
                     return placed >= 2 ? Loc.T("hint.curve.next") : Loc.T("hint.curve.point",
                         placed + 1);
-                case PathMode.FreeShape:
+                case PathMode.Contour:
                     return placed >= 3 ? Loc.T("hint.shape.next") : Loc.T("hint.shape.point",
                         placed + 1);
             }
@@ -781,7 +781,7 @@ namespace AdvancedPlanting
             {
                 return null;
             }
-            return Loc.T(State.Mode == PathMode.FreeShape ? "hint.shape.close" : "hint.curve.finish");
+            return Loc.T(State.Mode == PathMode.Contour ? "hint.shape.close" : "hint.curve.finish");
         }
 
         public string ResourceLine()

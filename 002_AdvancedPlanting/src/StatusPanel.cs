@@ -152,11 +152,11 @@ namespace AdvancedPlanting
         {
             switch (mode)
             {
-                case PathMode.Line: return Loc.T("mode.line");
+                case PathMode.Segment: return Loc.T("mode.line");
                 case PathMode.Arc: return Loc.T("mode.arc");
                 case PathMode.Circle: return Loc.T("mode.circle");
-                case PathMode.Curve: return Loc.T("mode.curve");
-                case PathMode.Shape: return Loc.T("mode.shape");
+                case PathMode.Spline: return Loc.T("mode.curve");
+                case PathMode.Contour: return Loc.T("mode.shape");
                 // Modes without a translation key show their enum name.
                 default: return mode.ToString();
             }

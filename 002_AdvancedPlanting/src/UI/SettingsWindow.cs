@@ -15,8 +15,8 @@ namespace AdvancedPlanting.UI
   public sealed class SettingsWindow
   {
     private const float Width = 600f;
-    private static readonly PathMode[] Modes = { PathMode.Line, PathMode.Arc, PathMode.Circle, PathMode.Curve, PathMode.Shape };
-    private static readonly RowSide[] Sides = { RowSide.Center, RowSide.OnPath, RowSide.OffPath };
+    private static readonly PathMode[] Modes = { PathMode.Segment, PathMode.Arc, PathMode.Circle, PathMode.Spline, PathMode.Contour };
+    private static readonly RowSide[] Sides = { RowSide.Both, RowSide.Left, RowSide.Right };
 
     private readonly Plugin _plugin;
 

@@ -69,6 +69,14 @@ internal static class UiKit
             // thread and stored so the worker's later result just overwrites an equal image.
             if (!Raw.TryGetValue(name, out img)) { img = UiArt.Render(name); Raw[name] = img; }
         }
+        Sprite sprite = ToSprite(img);
+        Sprites[name] = sprite;
+        return sprite;
+    }
+
+    /// <summary>Uploads rendered art as a texture and wraps it in a sprite with the art's nine-slice border.</summary>
+    public static Sprite ToSprite(UiArt.Image img)
+    {
         // The art rows run top-down while Unity textures run bottom-up, so the rows are flipped.
         var pixels = new Color32[img.Width * img.Height];
         for (int row = 0; row < img.Height; row++)
@@ -82,7 +90,7 @@ internal static class UiKit
                 pixels[dst + col] = new Color32(img.Rgba[src], img.Rgba[src + 1], img.Rgba[src + 2], img.Rgba[src + 3]);
         }
 
-        var tex = new Texture2D(img.Width, img.Height, TextureFormat.RGBA32, false) { name = "AdvancedPlanting_ui_" + name };
+        var tex = new Texture2D(img.Width, img.Height, TextureFormat.RGBA32, false) { name = "AdvancedPlanting_ui_" + img.Name };
         tex.wrapMode = TextureWrapMode.Clamp;
         tex.filterMode = FilterMode.Bilinear;
         tex.SetPixels32(pixels);
@@ -96,7 +104,6 @@ internal static class UiKit
         Sprite sprite = UnityEngine.Sprite.Create(tex, new Rect(0, 0, img.Width, img.Height), new Vector2(0.5f, 0.5f), 100f,
             0, SpriteMeshType.FullRect, border);
         sprite.name = tex.name;
-        Sprites[name] = sprite;
         return sprite;
     }
 

@@ -263,7 +263,7 @@ namespace AdvancedPlanting.UI
 
     // ----- drawing ----------------------------------------------------------------------------
 
-    private static void Put(float[] px, int w, int x, int y, float[] c, float alpha)
+    internal static void Put(float[] px, int w, int x, int y, float[] c, float alpha)
     {
       int i = (y * w + x) * 4;
       px[i] = c[0]; px[i + 1] = c[1]; px[i + 2] = c[2];
@@ -272,7 +272,7 @@ namespace AdvancedPlanting.UI
       px[i + 3] = alpha * (c.Length > 3 ? c[3] : 1f);
     }
 
-    private static byte[] ToBytes(float[] px)
+    internal static byte[] ToBytes(float[] px)
     {
       byte[] rgba = new byte[px.Length];
       // Clamped, then rounded to nearest by adding 0.5 before the byte cast truncates.
@@ -299,7 +299,7 @@ namespace AdvancedPlanting.UI
       return Hyp(px - ax - abx * t, py - ay - aby * t);
     }
 
-    private static float Cov(float signedDist) { return Clamp01(signedDist + 0.5f); }
+    internal static float Cov(float signedDist) { return Clamp01(signedDist + 0.5f); }
     private static float Hyp(float x, float y) { return (float)Math.Sqrt(x * x + y * y); }
     private static float Clamp01(float v) { return v < 0 ? 0 : v > 1f ? 1f : v; }
 
