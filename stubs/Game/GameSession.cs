@@ -191,6 +191,14 @@ namespace GameHost
                     Frame();
                     ZInput.ReleaseKey(key);
                     break;
+                case "hold" when Enum.TryParse(text, true, out KeyCode key):
+                    // Kept down until release; nothing here asks whether a key is down, so the
+                    // press and the release are all there is to send.
+                    ZInput.PressKey(key);
+                    break;
+                case "release" when Enum.TryParse(text, true, out KeyCode key):
+                    ZInput.ReleaseKey(key);
+                    break;
                 case "scroll" when numbers.Length == 1 && !float.IsNaN(numbers[0]):
                     // One frame a step; a step is a tenth, the wheel's notch.
                     for (int i = 1; i < Math.Abs(numbers[0]); i++)
@@ -209,6 +217,9 @@ namespace GameHost
                 case "pick":
                     Pick(text);
                     break;
+                case "point":
+                    Point(text);
+                    break;
                 case "press":
                     Press(text);
                     break;
@@ -226,7 +237,7 @@ namespace GameHost
                     Frame();
                     PrintWorld();
                     return;
-                case "aim": case "key": case "scroll": case "wait": case "slide": case "seeds":
+                case "aim": case "key": case "hold": case "release": case "scroll": case "wait": case "slide": case "seeds":
                     Console.Out.WriteLine("Bad value: " + line.Trim());
                     break;
                 default:
@@ -243,14 +254,32 @@ namespace GameHost
 
         private void Pick(string name)
         {
+            RadialMenuElement entry = WheelEntry(name);
+            if (entry != null)
+            {
+                Hud.instance.m_radialMenu.Choose(entry);
+            }
+        }
+
+        /// <summary>Points at an entry as the mouse would, without clicking.</summary>
+        private static void Point(string name)
+        {
+            RadialMenuElement entry = WheelEntry(name);
+            if (entry != null)
+            {
+                Hud.instance.m_radialMenu.Pointed = entry;
+            }
+        }
+
+        private static RadialMenuElement WheelEntry(string name)
+        {
             RadialBase radial = Hud.instance.m_radialMenu;
             RadialMenuElement entry = radial.IsOpen ? radial.Elements.FirstOrDefault(e => Contains(e.Name, name)) : null;
             if (entry == null)
             {
                 Console.Out.WriteLine("No wheel entry: " + name);
-                return;
             }
-            radial.Choose(entry);
+            return entry;
         }
 
         private static void Press(string label)

@@ -18,7 +18,8 @@ namespace Valheim.UI
     /// <summary>
     /// The radial menu. Open asks a config to fill it, ConstructRadial shows the entries, and each
     /// frame GetClose decides whether it closes. With no pointer to aim, the host picks one of the
-    /// shown <see cref="Elements"/> through <see cref="Choose"/>.
+    /// shown <see cref="Elements"/> through <see cref="Choose"/>, or points at one through
+    /// <see cref="Pointed"/>, which GetReleaseToUse may then use.
     /// </summary>
     public class RadialBase : MonoBehaviour
     {
@@ -35,6 +36,9 @@ namespace Valheim.UI
 
         /// <summary>The entries shown while open.</summary>
         public List<RadialMenuElement> Elements { get; } = new List<RadialMenuElement>();
+
+        /// <summary>The shown entry the player points at, if any; none while the menu is closed.</summary>
+        public RadialMenuElement Pointed { get; set; }
 
         /// <summary>The radial does not open over the build mode, whose clicks place pieces.</summary>
         public bool InRadialBlockingPlaceMode
@@ -93,6 +97,11 @@ namespace Valheim.UI
 
         private void Update()
         {
+            // Releasing the menu key uses the pointed entry, as a choice does.
+            if (IsOpen && Pointed != null && GetReleaseToUse != null && GetReleaseToUse())
+            {
+                Choose(Pointed);
+            }
             if (IsOpen && GetClose != null && GetClose())
             {
                 Close();
@@ -109,6 +118,8 @@ namespace Valheim.UI
                 }
             }
             Elements.Clear();
+            // A pointed entry is one of those shown, so it goes with them.
+            Pointed = null;
         }
 
         private static bool CloseOnEscape()

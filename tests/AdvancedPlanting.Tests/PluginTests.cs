@@ -183,6 +183,15 @@ namespace AdvancedPlanting.Tests
             Assert.Contains("[Center] Ordinary planting on.", output);
             Assert.Contains("[Center] Figure planting on.", output);
             Assert.DoesNotContain("No wheel entry", output);
+
+            // Releasing the held key after the hold delay uses the pointed entry and closes the
+            // wheel; a quick release leaves it open and the mode as it was.
+            string held = Play("hold B", "point Arc", "wait 0.5", "release B", "wait 0.3", "show");
+            Assert.Contains("<b>Arc</b>", held);
+            Assert.DoesNotContain("wheel:", held);
+            string quick = Play("hold B", "point Arc", "release B", "wait 0.3", "show");
+            Assert.Contains("wheel: Arc", quick);
+            Assert.DoesNotContain("<b>Arc</b>", quick);
         }
 
         [Fact]
