@@ -145,6 +145,8 @@ namespace AdvancedPlanting
 
             _text = UiKit.Text(_root, 17f, UiKit.Cream, false, TextAlignmentOptions.TopLeft, false);
             _text.lineSpacing = 6f;
+            // The new label starts empty, so the text cached for the old one must not match it.
+            _last = null;
             return true;
         }
 
