@@ -42,6 +42,8 @@ namespace AdvancedPlanting.Core
 
             var kept = new List<Vec2>();
             var pieces = new List<List<Vec2>>();
+            // Whether the samples on both sides of a closed loop's seam survived.
+            bool seamKept = true;
             // An open line samples both ends (steps + 1 samples); a closed loop leaves out the end
             // that would repeat its start.
             int steps = dense.IsClosed ? guideSteps : guideSteps + 1;
@@ -56,6 +58,7 @@ namespace AdvancedPlanting.Core
                 // current run is ended there and a new fragment starts after the gap.
                 if (sparseGrid.AnyCloserThan(p, distanceToTest))
                 {
+                    if (i == 0 || i == steps - 1) seamKept = false;
                     if (kept.Count > 0) { pieces.Add(kept); kept = new List<Vec2>(); }
                     continue;
                 }
@@ -77,10 +80,10 @@ namespace AdvancedPlanting.Core
                     return result;
                 }
 
-                if (pieces.Count > 1)
+                if (pieces.Count > 1 && seamKept)
                 {
-                    // On a loop the first and last fragments meet at the seam, so the last one is
-                    // joined onto the front of the first.
+                    // On a loop whose seam survived, the first and last fragments meet there, so
+                    // the last one is joined onto the front of the first.
                     var last = pieces[pieces.Count - 1];
                     last.AddRange(pieces[0]);
                     pieces[0] = last;

@@ -18,7 +18,7 @@ namespace AdvancedPlanting.Core
 
         public Polyline(IEnumerable<Vec2> points, bool closed)
         {
-            _points = RemoveDuplicates(points);
+            _points = RemoveDuplicates(points, closed);
             // Fewer than three distinct points cannot form a loop, so the polyline is then treated
             // as open.
             IsClosed = closed && _points.Count >= 3;
@@ -39,7 +39,7 @@ namespace AdvancedPlanting.Core
             Length = total;
         }
 
-        private static List<Vec2> RemoveDuplicates(IEnumerable<Vec2> points)
+        private static List<Vec2> RemoveDuplicates(IEnumerable<Vec2> points, bool closed)
         {
             var clean = new List<Vec2>();
             foreach (var p in points)
@@ -50,7 +50,7 @@ namespace AdvancedPlanting.Core
                 }
             }
             // A closing point equal to the first one is implicit for closed lines.
-            if (clean.Count > 2 && Vec2.SqrDistance(clean[0], clean[clean.Count - 1]) <= 1e-8f)
+            if (closed && clean.Count > 2 && Vec2.SqrDistance(clean[0], clean[clean.Count - 1]) <= 1e-8f)
             {
                 clean.RemoveAt(clean.Count - 1);
             }

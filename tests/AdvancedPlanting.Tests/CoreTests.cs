@@ -41,6 +41,10 @@ namespace AdvancedPlanting.Tests
             Polyline spline = CurveBuilder.Build(PathMode.Spline, through);
             Assert.All(through, c => Assert.True(spline.DistanceTo(c) < 0.001f));
             Assert.False(spline.IsClosed);
+            // An open curve that comes back to its first click keeps its last stretch.
+            Polyline back = CurveBuilder.Build(PathMode.Spline, Clicks(0, 0, 4, 0, 4, 4, 0, 0));
+            Assert.False(back.IsClosed);
+            Assert.True(Vec2.Distance(back.Points[back.Count - 1], Vec2.Zero) < 0.001f);
 
             Polyline contour = CurveBuilder.Build(PathMode.Contour, Clicks(0, 0, 4, 0, 4, 4, 0, 4));
             Assert.True(contour.IsClosed);
@@ -95,6 +99,23 @@ namespace AdvancedPlanting.Tests
                 if (p.Row > 0) Assert.True(Math.Max(Math.Abs(p.Position.X - 4f), Math.Abs(p.Position.Z - 4f)) < 4f);
                 Assert.Equal(p.Row, guide.DistanceTo(p.Position), 0);
             }
+        }
+
+        [Fact]
+        public void FillLeavesNoRowAcrossANarrowNeckThatHoldsTheFirstClick()
+        {
+            // Two lobes joined by a neck 3 m wide; the first click is on the neck, where the
+            // second row inward has no room.
+            LayoutRequest request = Request(PathMode.Contour, 0, 1.5f, -4, 1.5f, -8, 6, -14, 6, -14, -6, -8, -6,
+                -4, -1.5f, 4, -1.5f, 8, -6, 14, -6, 14, 6, 8, 6, 4, 1.5f);
+            request.Fill = true;
+            request.MaxPoints = 1000;
+            Polyline guide = CurveBuilder.Build(PathMode.Contour, request.ControlPoints);
+
+            LayoutResult result = PlantingLayout.Generate(request);
+
+            Assert.True(result.Points.Max(p => p.Row) >= 3);
+            Assert.All(result.Points, p => Assert.True(guide.DistanceTo(p.Position) > p.Row - 0.2f));
         }
 
         [Fact]
