@@ -6,7 +6,6 @@ using BepInEx;
 using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
-using Valheim.UI;
 
 namespace AdvancedPlanting
 {

@@ -1,4 +1,3 @@
-using AdvancedPlanting.UI;
 using HarmonyLib;
 using UnityEngine;
 

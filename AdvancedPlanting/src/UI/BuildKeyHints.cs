@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using AdvancedPlanting.Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

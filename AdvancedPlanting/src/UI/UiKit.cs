@@ -1,9 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace AdvancedPlanting.UI;
 
@@ -23,8 +23,8 @@ internal static class UiKit
     public static readonly Color Good = new Color32(150, 220, 140, 255);
     public static readonly Color Bad = new Color32(255, 140, 120, 255);
 
-    private static readonly System.Collections.Generic.Dictionary<string, Sprite> Sprites = new();
-    private static readonly System.Collections.Generic.Dictionary<string, UiArt.Image> Raw = new();
+    private static readonly Dictionary<string, Sprite> Sprites = new();
+    private static readonly Dictionary<string, UiArt.Image> Raw = new();
     private static readonly object RawLock = new();
 
     private static Thread _worker;
