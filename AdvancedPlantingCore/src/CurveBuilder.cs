@@ -90,9 +90,7 @@ namespace AdvancedPlanting.Core
 
         private static Polyline BuildArc(Vec2 start, Vec2 mid, Vec2 end, bool fullCircle, float resolution)
         {
-            Vec2 center;
-            float radius;
-            if (!TryCircumcircle(start, mid, end, out center, out radius))
+            if (!TryCircumcircle(start, mid, end, out Vec2 center, out float radius))
             {
                 return new Polyline(new[] { start, mid, end }, false).Densify(resolution);
             }

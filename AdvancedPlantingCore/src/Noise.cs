@@ -19,10 +19,10 @@ namespace AdvancedPlanting.Core
             {
                 // Every step uses wrapping 32-bit arithmetic; the unchecked block keeps overflow
                 // from throwing if the project turns on checked arithmetic.
-                int h = position * -1255572915 + (int)seed;
-                h = (h ^ (int)((uint)h >> 8)) + 1759714724;
-                h = (h ^ (h << 8)) * 458671337;
-                return (uint)(h ^ (int)((uint)h >> 8));
+                uint h = (uint)position * 0xB5297A4Du + seed;
+                h = (h ^ (h >> 8)) + 0x68E31DA4u;
+                h = (h ^ (h << 8)) * 0x1B56C4E9u;
+                return h ^ (h >> 8);
             }
         }
 

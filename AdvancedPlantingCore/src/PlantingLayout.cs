@@ -262,7 +262,7 @@ namespace AdvancedPlanting.Core
             for (int attempt = 0; attempt < JitterRetries; attempt++)
             {
                 // Each retry uses a different seed, giving a new disk sample for the same cell.
-                uint s = request.Seed + (uint)(attempt * unchecked((int)0x9E3779B9));
+                uint s = request.Seed + (uint)attempt * 0x9E3779B9u;
                 Vec2 local = Noise.InUnitDisk(cell, s) * 0.4f;
                 Vec2 candidate = gridPoint + (warp + local) * amplitude;
                 if (accepted.IsFree(candidate, request.MinDistance))

@@ -113,14 +113,13 @@ namespace AdvancedPlanting.Core
 
             // Opposite edges, as at a hairpin, cancel to zero, so the plain edge direction is used
             // instead.
-            return !(tangent.SqrLength < 1e-8f) ? tangent : EdgeDirection(edge);
+            return tangent.SqrLength < 1e-8f ? EdgeDirection(edge) : tangent;
         }
 
         /// <summary>Left‑hand normal at the given arc length (in the horizontal plane).</summary>
         public Vec2 NormalAt(float distance)
         {
-            Vec2 t = TangentAt(distance);
-            return t.PerpLeft;
+            return TangentAt(distance).PerpLeft;
         }
 
         private int EdgeCount => _cumulative.Length - 1;
@@ -256,8 +255,7 @@ namespace AdvancedPlanting.Core
             if (IsDegenerate || step <= 0f) return this;
 
             var pts = new List<Vec2>();
-            var distances = EvenDistances(step);
-            foreach (float d in distances)
+            foreach (float d in EvenDistances(step))
             {
                 pts.Add(PointAt(d));
             }

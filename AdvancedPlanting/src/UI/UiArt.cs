@@ -329,9 +329,9 @@ namespace AdvancedPlanting.UI
     {
       // Integer overflow here simply wraps around, since the project does not enable checked
       // arithmetic.
-      int n = x * 374761393 + y * 668265263;
-      n = (n ^ (int)((uint)n >> 13)) * 1274126177;
-      n = (n ^ (int)((uint)n >> 16)) & 0xFFFF;
+      uint n = (uint)x * 374761393u + (uint)y * 668265263u;
+      n = (n ^ (n >> 13)) * 1274126177u;
+      n = (n ^ (n >> 16)) & 0xFFFF;
       // The result lies in -0.5 to 0.5.
       return n / 65535f - 0.5f;
     }
