@@ -14,7 +14,7 @@ namespace AdvancedPlanting.Core
     /// </summary>
     public static class Offset
     {
-        public static List<Polyline> OffsetPolyline(Polyline source, float distance, float resolution = 0.1f)
+        public static List<Polyline> OffsetPolyline(Polyline source, float distance, float resolution = CurveBuilder.DefaultResolution)
         {
             var result = new List<Polyline>();
             if (source == null || source.IsDegenerate) return result;

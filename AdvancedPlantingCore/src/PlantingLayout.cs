@@ -55,7 +55,7 @@ namespace AdvancedPlanting.Core
         public int MaxPoints = 400;
 
         /// <summary>Polyline resolution in metres used to evaluate curved modes.</summary>
-        public float Resolution = 0.1f;
+        public float Resolution = CurveBuilder.DefaultResolution;
 
         /// <summary>Seed for the jitter and thinning noise.</summary>
         public uint Seed = 1u;

@@ -36,10 +36,10 @@ namespace AdvancedPlanting.UI
     /// Sized to match Modes and Sides; the build and sync loops index these arrays by the same
     /// position.
     /// </summary>
-    private readonly Button[] _modeButtons = new Button[5];
-    private readonly TextMeshProUGUI[] _modeLabels = new TextMeshProUGUI[5];
-    private readonly Button[] _sideButtons = new Button[3];
-    private readonly TextMeshProUGUI[] _sideLabels = new TextMeshProUGUI[3];
+    private readonly Button[] _modeButtons = new Button[Modes.Length];
+    private readonly TextMeshProUGUI[] _modeLabels = new TextMeshProUGUI[Modes.Length];
+    private readonly Button[] _sideButtons = new Button[Sides.Length];
+    private readonly TextMeshProUGUI[] _sideLabels = new TextMeshProUGUI[Sides.Length];
     private GameObject _fillRow, _sidesBlock, _rowsRow;
     private Toggle _fill, _auto;
     private TextMeshProUGUI _fillLabel, _autoLabel, _reshuffleLabel, _closeLabel;
