@@ -172,16 +172,16 @@ namespace AdvancedPlanting
             if (TooLarge)
             {
                 // Too large: show the outline, place nothing.
-                List<Vector3> refuse = new List<Vector3>();
+                List<Vector3> outline = new List<Vector3>();
                 foreach (Vector3 v in PreviewPoints)
                 {
-                    refuse.Add(v + Vector3.up * 0.15f);
+                    outline.Add(v + Vector3.up * 0.15f);
                 }
-                if (state.IsClosedPath && refuse.Count > 2)
+                if (state.IsClosedPath && outline.Count > 2)
                 {
-                    refuse.Add(refuse[0]);
+                    outline.Add(outline[0]);
                 }
-                RowLines.Add(refuse);
+                RowLines.Add(outline);
                 Version++;
                 return;
             }

@@ -103,19 +103,19 @@ namespace AdvancedPlanting
             {
                 return false;
             }
-            Piece placed = _player.GetSelectedPiece();
-            if (placed == null)
+            Piece selected = _player.GetSelectedPiece();
+            if (selected == null)
             {
                 return false;
             }
-            Plant plant = placed.GetComponent<Plant>();
+            Plant plant = selected.GetComponent<Plant>();
             if (plant == null)
             {
                 return false;
             }
-            _piece = placed;
+            _piece = selected;
             _plant = plant;
-            _prefabName = placed.gameObject.name;
+            _prefabName = selected.gameObject.name;
             return true;
         }
 
@@ -729,13 +729,13 @@ namespace AdvancedPlanting
         public List<KeyValuePair<string, string>> CurrentHints()
         {
             var controls = new List<KeyValuePair<string, string>>(6);
-            string adjust = GameText.Localize("$KEY_Attack");
+            string attackKey = GameText.Localize("$KEY_Attack");
 
-            controls.Add(new KeyValuePair<string, string>(NextActionHint(), adjust));
+            controls.Add(new KeyValuePair<string, string>(NextActionHint(), attackKey));
             string finishHint = FinishHint();
             if (finishHint != null)
             {
-                controls.Add(new KeyValuePair<string, string>(finishHint, adjust));
+                controls.Add(new KeyValuePair<string, string>(finishHint, attackKey));
                 if (Settings.FinishKey.Value != KeyCode.None)
                 {
                     controls.Add(new KeyValuePair<string, string>(Loc.T("hint.finish_key"),

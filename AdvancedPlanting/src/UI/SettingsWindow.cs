@@ -235,13 +235,13 @@ namespace AdvancedPlanting.UI
         UiKit.Column(sides, 0f, new RectOffset(0, 0, 0, 12));
         _sidesBlock = sides.gameObject;
         _sidesHeader = Header(sides);
-        HorizontalLayoutGroup col = UiKit.Row(sides, 8f, TextAnchor.MiddleLeft);
-        col.childForceExpandWidth = true;
+        HorizontalLayoutGroup sideRow = UiKit.Row(sides, 8f, TextAnchor.MiddleLeft);
+        sideRow.childForceExpandWidth = true;
         for (int i = 0; i < Sides.Length; i++)
         {
           // Same per-iteration copy as the mode loop, for the side button lambdas.
           RowSide side = Sides[i];
-          _sideButtons[i] = UiKit.Button(col.transform, out _sideLabels[i],
+          _sideButtons[i] = UiKit.Button(sideRow.transform, out _sideLabels[i],
             () => Do(() => _plugin.State.SetSide(side)), 17f, null);
           UiKit.Layout(_sideButtons[i], 40f, 0f, 1f, 40f);
         }
